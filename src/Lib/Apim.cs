@@ -33,7 +33,7 @@ namespace Lib
                     System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls12;
                 }
  
-                var client = new RestClient("https://api.posvendor.example/Api/");
+                var client = new RestClient(Ayar.ApiAdres + "Api/");
                 var request = new RestRequest("ZPost", Method.POST);
                 // This must be set before AddBody, because AddBody picks the serializer from
                 // RequestFormat at the moment it is called.
@@ -67,7 +67,7 @@ namespace Lib
         {
             try
             {
-                string sonuc =RestCek.Veri("https://api.posvendor.example/api/Firma?dbAdi=" + dataAdi+"&p=posvendor");
+                string sonuc =RestCek.Veri(Ayar.ApiAdres + "api/Firma?dbAdi=" + dataAdi+"&p=posvendor");
 
                 if (sonuc != "")
                 {
@@ -109,7 +109,7 @@ namespace Lib
         {
             try
             {
-                string sonuc = RestCek.Veri("https://api.posvendor.example/api/FirmaEkle?dbAdi=" + dataAdi + "&sqlParola=" + sqlParola + "&acilisSaati=" + acilisSaati + "&p=posvendor");
+                string sonuc = RestCek.Veri(Ayar.ApiAdres + "api/FirmaEkle?dbAdi=" + dataAdi + "&sqlParola=" + sqlParola + "&acilisSaati=" + acilisSaati + "&p=posvendor");
 
                 if (sonuc != "")
                 {

@@ -13,7 +13,7 @@ namespace Lib
         {
             try
             {
-                string sonuc = RestCek.Veri("https://api.posvendor.example/api/Firma?dbAdi=" + dataAdi + "&p=posvendor");
+                string sonuc = RestCek.Veri(Ayar.ApiAdres + "api/Firma?dbAdi=" + dataAdi + "&p=posvendor");
 
                 if (sonuc != "")
                 {

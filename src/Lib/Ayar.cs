@@ -9,10 +9,19 @@ namespace Lib
     /// <summary>
     /// Process-wide settings held in static properties, so every window and thread reads and
     /// changes the same values. Nothing here loads them: until assigned, bools are false, ints are
-    /// 0, and strings, lists and objects are null.
+    /// 0, and strings, lists and objects are null, except the two service addresses, which hold
+    /// the production addresses until a caller sets others.
     /// </summary>
     public class Ayar
     {
+        /// <summary>
+        /// Base address of the vendor web service, ending in "/".
+        /// </summary>
+        public static string ApiAdres { get; set; } = "https://api.posvendor.example/";
+        /// <summary>
+        /// Base address of the QR-menu service, ending in "/".
+        /// </summary>
+        public static string QrAdres { get; set; } = "https://api.qrmenu.example/";
         public static DateTime IlkFis { get; set; }
         public static bool Admin { get; set; }
         /// <summary>

@@ -18,7 +18,7 @@ namespace Lib
         {
             try
             {
-                string gelen = RestCek.Veri("https://api.qrmenu.example/Bey/CekSepet?FirmaId=" + Ayar.MenuFirmaId);
+                string gelen = RestCek.Veri(Ayar.QrAdres + "Bey/CekSepet?FirmaId=" + Ayar.MenuFirmaId);
                 // An empty reply ends this poll without any change.
                 if (gelen == "") return false;
 
@@ -60,7 +60,7 @@ namespace Lib
                                                     hazirlananID += satir.Id + ",";
                                                 if (hazirlananID.EndsWith(","))
                                                     hazirlananID = hazirlananID.Substring(0, hazirlananID.Length - 1);
-                                                var cekenler = RestCek.Veri("https://api.qrmenu.example/Bey/UpdateSepet?FirmaId=" + Ayar.MenuFirmaId + "&Id=" + hazirlananID);
+                                                var cekenler = RestCek.Veri(Ayar.QrAdres + "Bey/UpdateSepet?FirmaId=" + Ayar.MenuFirmaId + "&Id=" + hazirlananID);
                                             }
                                             else if (fisMasa != null) // masa kayıtlı ise
                                             {
@@ -104,7 +104,7 @@ namespace Lib
                                                             hazirlananID += satir.Id + ",";
                                                         if (hazirlananID.EndsWith(","))
                                                             hazirlananID = hazirlananID.Substring(0, hazirlananID.Length - 1);
-                                                        var cekenler = RestCek.Veri("https://api.qrmenu.example/Bey/UpdateSepet?FirmaId=" + Ayar.MenuFirmaId + "&Id=" + hazirlananID);
+                                                        var cekenler = RestCek.Veri(Ayar.QrAdres + "Bey/UpdateSepet?FirmaId=" + Ayar.MenuFirmaId + "&Id=" + hazirlananID);
 
                                                         SesCal(yol, "siparis");
                                                     }
@@ -135,7 +135,7 @@ namespace Lib
         {
             try
             {
-                string gelen = RestCek.Veri("https://api.qrmenu.example/Bey/CekIste?FirmaId=" + Ayar.MenuFirmaId);
+                string gelen = RestCek.Veri(Ayar.QrAdres + "Bey/CekIste?FirmaId=" + Ayar.MenuFirmaId);
                 if (gelen == "") return false;
 
                 if (!gelen.StartsWith("Hata:"))
@@ -184,14 +184,14 @@ namespace Lib
                                         if (duyKaydi)
                                         {
                                             int hazirlananID = satir.Id;
-                                            var cekenler = RestCek.Veri("https://api.qrmenu.example/Bey/UpdateIste?FirmaId=" + Ayar.MenuFirmaId + "&Id=" + hazirlananID);
+                                            var cekenler = RestCek.Veri(Ayar.QrAdres + "Bey/UpdateIste?FirmaId=" + Ayar.MenuFirmaId + "&Id=" + hazirlananID);
                                             SesCal(yol, "hesap");
                                         }
                                     }
                                     else
                                     {
                                         int hazirlananID = satir.Id;
-                                        var cekenler = RestCek.Veri("https://api.qrmenu.example/Bey/UpdateIste?FirmaId=" + Ayar.MenuFirmaId + "&Id=" + hazirlananID);
+                                        var cekenler = RestCek.Veri(Ayar.QrAdres + "Bey/UpdateIste?FirmaId=" + Ayar.MenuFirmaId + "&Id=" + hazirlananID);
                                     }
 
                                 }
@@ -202,7 +202,7 @@ namespace Lib
                                     // succeeded.
                                     bool duyKaydi = VT.Exec(con, string.Format("update frMasa set DurumId = 1 where Id = {0}", satir.EpMasaId));
                                     int hazirlananID = satir.Id;
-                                    var cekenler = RestCek.Veri("https://api.qrmenu.example/Bey/UpdateIste?FirmaId=" + Ayar.MenuFirmaId + "&Id=" + hazirlananID);
+                                    var cekenler = RestCek.Veri(Ayar.QrAdres + "Bey/UpdateIste?FirmaId=" + Ayar.MenuFirmaId + "&Id=" + hazirlananID);
                                     if (duyKaydi)
                                         SesCal(yol, "garson");
                                 }

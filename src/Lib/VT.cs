@@ -50,7 +50,7 @@ namespace Lib
 
                     // Dapper maps columns by name, so the aliases Kategori, Tutar and Miktar must
                     // match the KategorizeOranlar properties.
-                    var fisKateg = con.Query<KategorizeOranlar>(query, null, null, true).ToList();
+                    var fisKateg = con.Query<KategorizeOranlar>(query, (object)null, null, true).ToList();
 
                     liste.AddRange(fisKateg);
 
@@ -72,7 +72,7 @@ namespace Lib
                                         and f.Tarih between '{1}' and '{2}'
                                         ) as T group by T.Kategori", subeId, bas.ToString("yyyy-MM-dd HH:mm:ss"), bit.ToString("yyyy-MM-dd HH:mm:ss"));
 
-                    var digerKateg = con.Query<KategorizeOranlar>(query2, null, null, true).ToList();
+                    var digerKateg = con.Query<KategorizeOranlar>(query2, (object)null, null, true).ToList();
 
                     liste.AddRange(digerKateg);
 
@@ -97,7 +97,7 @@ namespace Lib
                                             where ur.SubeId = {0} and ur.Miktar > 0
                                             and ur.Tarih between '{1}' and '{2}'", subeId, bas.ToString("yyyy-MM-dd HH:mm:ss"), bit.ToString("yyyy-MM-dd HH:mm:ss"));
 
-                        var kategU = con.Query<KategorizeOranlar>(qUretim, null, null, true).ToList();
+                        var kategU = con.Query<KategorizeOranlar>(qUretim, (object)null, null, true).ToList();
 
                         uretimKateg.AddRange(kategU);
                         // Tray (frTepsi) quantities are added only on the master branch.
@@ -123,7 +123,7 @@ namespace Lib
 											order by E.UrunId", subeId, bas.ToString("yyyy-MM-dd HH:mm:ss"), bit.ToString("yyyy-MM-dd HH:mm:ss"));
 
 
-                            var tepsiKateg = con.Query<KategorizeOranlar>(tepsiQuery, null, null, true).ToList();
+                            var tepsiKateg = con.Query<KategorizeOranlar>(tepsiQuery, (object)null, null, true).ToList();
                             uretimKateg.AddRange(tepsiKateg);
                         }
                         // Unit cost is the sum of the recipe lines' BirimMaliyet as of today, not
@@ -169,7 +169,7 @@ namespace Lib
                                     and f.Tarih between '{1}' and '{2}'
                                     ) as T group by T.Kategori", subeId, bas.ToString("yyyy-MM-dd HH:mm:ss"), bit.ToString("yyyy-MM-dd HH:mm:ss"));
 
-                    var fisKateg = con.Query<KategorizeOranlar>(query, null, null, true).ToList();
+                    var fisKateg = con.Query<KategorizeOranlar>(query, (object)null, null, true).ToList();
 
                     liste.AddRange(fisKateg);
 
@@ -191,7 +191,7 @@ namespace Lib
                                         and f.Tarih between '{1}' and '{2}'
                                         ) as T group by T.Kategori", subeId, bas.ToString("yyyy-MM-dd HH:mm:ss"), bit.ToString("yyyy-MM-dd HH:mm:ss"));
 
-                    var digerKateg = con.Query<KategorizeOranlar>(query2, null, null, true).ToList();
+                    var digerKateg = con.Query<KategorizeOranlar>(query2, (object)null, null, true).ToList();
 
                     liste.AddRange(digerKateg);
                     if (Ayar.MaliyetHesapla)
@@ -260,7 +260,7 @@ namespace Lib
                         // Rows whose Uretilen total is 0 are filtered out in SQL, so the division
                         // in the inner query never sees a zero Uretilen. KullanilanMiktar comes
                         // straight from the recipe line.
-                        var kategU = con.Query<KategorizeOranlar>(qUretim, null, null, true).ToList();
+                        var kategU = con.Query<KategorizeOranlar>(qUretim, (object)null, null, true).ToList();
 
                         uretimKateg.AddRange(kategU);
                         foreach (var item in uretimKateg)
@@ -587,6 +587,228 @@ namespace Lib
             {
                 Log.Yzdb(con, ex, MethodBase.GetCurrentMethod().DeclaringType.Name, MethodBase.GetCurrentMethod().Name, "");
                 return new List<frCek>();
+            }
+        }
+
+        public static bool Exec(SqlConnection con, string sql)
+        {
+            try
+            {
+                con.Execute(sql);
+                return true;
+            }
+            catch (Exception hata)
+            {
+                Log.Yzdb(con, hata, MethodBase.GetCurrentMethod().DeclaringType.Name, MethodBase.GetCurrentMethod().Name, sql);
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// The first column of the first row as an int; 0 when there is none or on failure.
+        /// </summary>
+        public static int ExecInt(SqlConnection con, string sql)
+        {
+            try
+            {
+                return con.ExecuteScalar<int?>(sql) ?? 0;
+            }
+            catch (Exception hata)
+            {
+                Log.Yzdb(con, hata, MethodBase.GetCurrentMethod().DeclaringType.Name, MethodBase.GetCurrentMethod().Name, sql);
+                return 0;
+            }
+        }
+
+        /// <summary>
+        /// Runs a count query.
+        /// </summary>
+        public static int Say(SqlConnection con, string sql)
+        {
+            return ExecInt(con, sql);
+        }
+
+        public static bool ExecProc(SqlConnection con, string proc, object prm)
+        {
+            try
+            {
+                con.Execute(proc, prm, null, int.MaxValue, CommandType.StoredProcedure);
+                return true;
+            }
+            catch (Exception hata)
+            {
+                Log.Yzdb(con, hata, MethodBase.GetCurrentMethod().DeclaringType.Name, MethodBase.GetCurrentMethod().Name, proc);
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// The language record, or null when there is none. An error is left to the caller.
+        /// </summary>
+        public static frDil DilSec(SqlConnection con, int dilId)
+        {
+            return con.Query<frDil>("select * from frDil where Id = @Id", new { Id = dilId }).FirstOrDefault();
+        }
+
+        /// <summary>
+        /// The recipe lines of a product. BirimMaliyet is what the line adds to the cost of one
+        /// unit: the used quantity per unit made, times the ingredient's last purchase price in
+        /// the branch up to the date, or its OzelFiyat1 when it has none.
+        /// </summary>
+        public static List<frReceteDetay> ListReceteDetay(SqlConnection con, int subeId, int urunId, DateTime tarih)
+        {
+            try
+            {
+                return con.Query<frReceteDetay>(@"select rd.*,
+                    rd.KullanilanMiktar / rd.OrjMiktar * isnull((select fd.Fiyat from frFaturaDetay fd where fd.Id = (
+                        select max(d.Id) from frFaturaDetay d inner join frFatura f on f.Id = d.FaturaId
+                        where d.UrunId = rd.KullanilanUrunId and f.Tip = 1 and f.SubeId = @SubeId and f.Tarih <= @Tarih)), u.OzelFiyat1) as BirimMaliyet
+                    from frReceteDetay rd inner join frUrun u on u.Id = rd.KullanilanUrunId
+                    where rd.OrjUrunId = @UrunId and rd.OrjMiktar > 0", new { SubeId = subeId, UrunId = urunId, Tarih = tarih }).ToList();
+            }
+            catch (Exception hata)
+            {
+                Log.Yzdb(con, hata, MethodBase.GetCurrentMethod().DeclaringType.Name, MethodBase.GetCurrentMethod().Name, "");
+                return new List<frReceteDetay>();
+            }
+        }
+
+        public static List<frKategori> ListKateg(SqlConnection con)
+        {
+            try
+            {
+                return con.Query<frKategori>("select * from frKategori order by Kategori").ToList();
+            }
+            catch (Exception hata)
+            {
+                Log.Yzdb(con, hata, MethodBase.GetCurrentMethod().DeclaringType.Name, MethodBase.GetCurrentMethod().Name, "");
+                return new List<frKategori>();
+            }
+        }
+
+        public static frCari CariBilgi(SqlConnection con, int cariId)
+        {
+            try
+            {
+                return con.Query<frCari>("select * from frCari where Id = @Id", new { Id = cariId }).FirstOrDefault();
+            }
+            catch (Exception hata)
+            {
+                Log.Yzdb(con, hata, MethodBase.GetCurrentMethod().DeclaringType.Name, MethodBase.GetCurrentMethod().Name, "");
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// The customer with Bakiye: what was sold to it in the range, less what it paid.
+        /// </summary>
+        public static frCari CariBilgiBakiyeli(SqlConnection con, int cariId, DateTime bas, DateTime bit)
+        {
+            try
+            {
+                return con.Query<frCari>(@"select c.*,
+                    (select isnull(sum(f.Miktar * f.SatisFiyat), 0) from frFis f where f.CariId = c.Id and f.Iptal = 0 and f.Ikram = 0 and f.Tarih between @Bas and @Bit)
+                    - (select isnull(sum(o.Tutar), 0) from frOdeme o where o.CariId = c.Id and o.Tarih between @Bas and @Bit) as Bakiye
+                    from frCari c where c.Id = @Id", new { Id = cariId, Bas = bas, Bit = bit }).FirstOrDefault();
+            }
+            catch (Exception hata)
+            {
+                Log.Yzdb(con, hata, MethodBase.GetCurrentMethod().DeclaringType.Name, MethodBase.GetCurrentMethod().Name, "");
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// Writes one customer's balance into the customer list, as the trigger on frFis does.
+        /// </summary>
+        public static bool CariListYenileTek(SqlConnection con, int cariId)
+        {
+            try
+            {
+                con.Execute(@"delete from ListCari where CariId = @CariId;
+                    insert into ListCari (CariId, Bakiye) select c.Id,
+                    (select isnull(sum(f.Miktar * f.SatisFiyat), 0) from frFis f where f.CariId = c.Id and f.Iptal = 0 and f.Ikram = 0)
+                    - (select isnull(sum(o.Tutar), 0) from frOdeme o where o.CariId = c.Id)
+                    from frCari c where c.Id = @CariId", new { CariId = cariId });
+                return true;
+            }
+            catch (Exception hata)
+            {
+                Log.Yzdb(con, hata, MethodBase.GetCurrentMethod().DeclaringType.Name, MethodBase.GetCurrentMethod().Name, "");
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Customers of a type and active state; bakiyeli adds each balance from the customer
+        /// list.
+        /// </summary>
+        public static List<frCari> ListCari(SqlConnection con, int tip, int aktif, bool bakiyeli)
+        {
+            try
+            {
+                string yazi = "select c.*" + (bakiyeli ? ", isnull(l.Bakiye, 0) as Bakiye" : "")
+                    + " from frCari c left join ListCari l on l.CariId = c.Id where c.Tip = @Tip and c.Aktif = @Aktif order by c.Ad";
+                return con.Query<frCari>(yazi, new { Tip = tip, Aktif = aktif }).ToList();
+            }
+            catch (Exception hata)
+            {
+                Log.Yzdb(con, hata, MethodBase.GetCurrentMethod().DeclaringType.Name, MethodBase.GetCurrentMethod().Name, "");
+                return new List<frCari>();
+            }
+        }
+
+        /// <summary>
+        /// Customer prices of a product with the customers' names. A cariId of 0 takes every
+        /// customer; fiyatli keeps only priced rows and kdvDahil only VAT-included ones.
+        /// </summary>
+        public static List<frCariFiyat> CariFiyatlari(SqlConnection con, int urunId, int cariId, bool fiyatli, bool kdvDahil)
+        {
+            try
+            {
+                string yazi = "select cf.*, c.Ad, c.Unvan from frCariFiyat cf inner join frCari c on c.Id = cf.CariId where cf.UrunId = @UrunId";
+                if (cariId > 0)
+                    yazi += " and cf.CariId = @CariId";
+                if (fiyatli)
+                    yazi += " and cf.Fiyat > 0";
+                if (kdvDahil)
+                    yazi += " and cf.KdvDahil = 1";
+                return con.Query<frCariFiyat>(yazi, new { UrunId = urunId, CariId = cariId }).ToList();
+            }
+            catch (Exception hata)
+            {
+                Log.Yzdb(con, hata, MethodBase.GetCurrentMethod().DeclaringType.Name, MethodBase.GetCurrentMethod().Name, "");
+                return new List<frCariFiyat>();
+            }
+        }
+
+        /// <summary>
+        /// The receipt's discount of one kind: a percentage when yuzde is true, else an amount.
+        /// </summary>
+        public static frFisIskonto FisIskontoBilgi(SqlConnection con, int fisNo, bool yuzde, int subeId)
+        {
+            try
+            {
+                return con.Query<frFisIskonto>("select * from frFisIskonto where FisNo = @FisNo and SubeId = @SubeId and Yuzde = @Yuzde",
+                    new { FisNo = fisNo, SubeId = subeId, Yuzde = yuzde }).FirstOrDefault();
+            }
+            catch (Exception hata)
+            {
+                Log.Yzdb(con, hata, MethodBase.GetCurrentMethod().DeclaringType.Name, MethodBase.GetCurrentMethod().Name, "");
+                return null;
+            }
+        }
+
+        public static List<frOdeme> OdenenBilgi(SqlConnection con, int fisNo, int subeId)
+        {
+            try
+            {
+                return con.Query<frOdeme>("select * from frOdeme where FisNo = @FisNo and SubeId = @SubeId", new { FisNo = fisNo, SubeId = subeId }).ToList();
+            }
+            catch (Exception hata)
+            {
+                Log.Yzdb(con, hata, MethodBase.GetCurrentMethod().DeclaringType.Name, MethodBase.GetCurrentMethod().Name, "");
+                return new List<frOdeme>();
             }
         }
     }
