@@ -1,51 +1,51 @@
 -- The database that the library works on: the tables it reads and writes, its stored
 -- procedures, its function and its trigger. Plain T-SQL, batches split at GO.
 
-CREATE TABLE frLog (Id int IDENTITY(1,1) PRIMARY KEY, Tarih datetime, Sinif nvarchar(100), Metod nvarchar(100), Hata nvarchar(max), Aciklama nvarchar(max))
-CREATE TABLE frDil (Id int IDENTITY(1,1) PRIMARY KEY, Dil nvarchar(50), CultureCode nvarchar(10))
-CREATE TABLE frKategori (Id int IDENTITY(1,1) PRIMARY KEY, Kategori nvarchar(100))
-CREATE TABLE frBirim (Id int IDENTITY(1,1) PRIMARY KEY, Birim nvarchar(20))
-CREATE TABLE frYazici (Id int IDENTITY(1,1) PRIMARY KEY, YaziciAdi nvarchar(100))
-CREATE TABLE frKullanici (Id int IDENTITY(1,1) PRIMARY KEY, Ad nvarchar(100))
-CREATE TABLE frSalon (Id int IDENTITY(1,1) PRIMARY KEY, Salon nvarchar(50))
+CREATE TABLE frLog (Id int IDENTITY(1,1) PRIMARY KEY, Tarih datetime, Sinif nvarchar(100), Metod nvarchar(100), Hata nvarchar(max), Aciklama nvarchar(max));
+CREATE TABLE frDil (Id int IDENTITY(1,1) PRIMARY KEY, Dil nvarchar(50), CultureCode nvarchar(10));
+CREATE TABLE frKategori (Id int IDENTITY(1,1) PRIMARY KEY, Kategori nvarchar(100));
+CREATE TABLE frBirim (Id int IDENTITY(1,1) PRIMARY KEY, Birim nvarchar(20));
+CREATE TABLE frYazici (Id int IDENTITY(1,1) PRIMARY KEY, YaziciAdi nvarchar(100));
+CREATE TABLE frKullanici (Id int IDENTITY(1,1) PRIMARY KEY, Ad nvarchar(100));
+CREATE TABLE frSalon (Id int IDENTITY(1,1) PRIMARY KEY, Salon nvarchar(50));
 CREATE TABLE frMasa (Id int IDENTITY(1,1) PRIMARY KEY, Masa nvarchar(50), SalonId int DEFAULT 0, SubeId int DEFAULT 1, Aktif bit DEFAULT 1,
-    DurumId int DEFAULT 0, Genislik int DEFAULT 0, YaziciId int DEFAULT 0)
+    DurumId int DEFAULT 0, Genislik int DEFAULT 0, YaziciId int DEFAULT 0);
 CREATE TABLE frUrun (Id int IDENTITY(1,1) PRIMARY KEY, UrunAdi nvarchar(200), Barkod nvarchar(50) DEFAULT '', KategoriId int DEFAULT 0,
     BirimId int DEFAULT 0, YaziciId int DEFAULT 0, SatisFiyat decimal(18,2) DEFAULT 0, OzelFiyat1 decimal(18,2) DEFAULT 0,
-    Tartim bit DEFAULT 0, Aktif bit DEFAULT 1)
-CREATE TABLE frReceteDetay (Id int IDENTITY(1,1) PRIMARY KEY, OrjUrunId int, OrjMiktar decimal(18,3), KullanilanUrunId int, KullanilanMiktar decimal(18,3))
+    Tartim bit DEFAULT 0, Aktif bit DEFAULT 1);
+CREATE TABLE frReceteDetay (Id int IDENTITY(1,1) PRIMARY KEY, OrjUrunId int, OrjMiktar decimal(18,3), KullanilanUrunId int, KullanilanMiktar decimal(18,3));
 CREATE TABLE frCari (Id int IDENTITY(1,1) PRIMARY KEY, Ad nvarchar(200) DEFAULT '', Unvan nvarchar(200) DEFAULT '', Adres nvarchar(500) DEFAULT '',
     Gsm1 nvarchar(20), Gsm2 nvarchar(20), Gsm3 nvarchar(20), Tel1 nvarchar(20), Tel2 nvarchar(20), Tel3 nvarchar(20),
-    Tip int DEFAULT 2, Aktif bit DEFAULT 1, MasterSube bit DEFAULT 0)
-CREATE TABLE ListCari (CariId int PRIMARY KEY, Bakiye decimal(18,2))
-CREATE TABLE frCariFiyat (Id int IDENTITY(1,1) PRIMARY KEY, CariId int, UrunId int, Fiyat decimal(18,2) DEFAULT 0, KdvDahil bit DEFAULT 1)
+    Tip int DEFAULT 2, Aktif bit DEFAULT 1, MasterSube bit DEFAULT 0);
+CREATE TABLE ListCari (CariId int PRIMARY KEY, Bakiye decimal(18,2));
+CREATE TABLE frCariFiyat (Id int IDENTITY(1,1) PRIMARY KEY, CariId int, UrunId int, Fiyat decimal(18,2) DEFAULT 0, KdvDahil bit DEFAULT 1);
 CREATE TABLE frFis (Id int IDENTITY(1,1) PRIMARY KEY, FisNo int, SubeId int DEFAULT 1, MasaId int DEFAULT 0, CariId int DEFAULT 0,
     UrunId int, KullaniciId int DEFAULT 0, KasiyerId int DEFAULT 0, Miktar decimal(18,5), SatisFiyat decimal(18,2),
     Aciklama nvarchar(200) DEFAULT '', Seri nvarchar(20) DEFAULT '', Sira nvarchar(20) DEFAULT '', Iptal bit DEFAULT 0,
-    Ikram bit DEFAULT 0, Alindi bit DEFAULT 0, Yazdirildi bit DEFAULT 0, Tarih datetime DEFAULT GETDATE())
+    Ikram bit DEFAULT 0, Alindi bit DEFAULT 0, Yazdirildi bit DEFAULT 0, Tarih datetime DEFAULT GETDATE());
 CREATE TABLE frIlave (Id int IDENTITY(1,1) PRIMARY KEY, UrunId int, IlaveAdi nvarchar(100), Fiyat decimal(18,2) DEFAULT 0,
-    Arti bit DEFAULT 0, Eksi bit DEFAULT 0, YaziciId int DEFAULT 0, IlaveUrunId int DEFAULT 0)
-CREATE TABLE frFisIlave (Id int IDENTITY(1,1) PRIMARY KEY, FisId int, UrunId int, IlaveId int, SubeId int DEFAULT 1)
-CREATE TABLE frBesinOgeTablosu (Id int IDENTITY(1,1) PRIMARY KEY, UrunId int, BesinOgesi nvarchar(100), Miktar nvarchar(50))
-CREATE TABLE frFisIskonto (Id int IDENTITY(1,1) PRIMARY KEY, FisNo int, SubeId int DEFAULT 1, Tutar decimal(18,2), Yuzde bit DEFAULT 0)
+    Arti bit DEFAULT 0, Eksi bit DEFAULT 0, YaziciId int DEFAULT 0, IlaveUrunId int DEFAULT 0);
+CREATE TABLE frFisIlave (Id int IDENTITY(1,1) PRIMARY KEY, FisId int, UrunId int, IlaveId int, SubeId int DEFAULT 1);
+CREATE TABLE frBesinOgeTablosu (Id int IDENTITY(1,1) PRIMARY KEY, UrunId int, BesinOgesi nvarchar(100), Miktar nvarchar(50));
+CREATE TABLE frFisIskonto (Id int IDENTITY(1,1) PRIMARY KEY, FisNo int, SubeId int DEFAULT 1, Tutar decimal(18,2), Yuzde bit DEFAULT 0);
 CREATE TABLE frOdeme (Id int IDENTITY(1,1) PRIMARY KEY, FisNo int, SubeId int DEFAULT 1, CariId int DEFAULT 0, Tutar decimal(18,2),
-    Tarih datetime DEFAULT GETDATE())
+    Tarih datetime DEFAULT GETDATE());
 CREATE TABLE frRezervasyon (Id int IDENTITY(1,1) PRIMARY KEY, MasaId int, Tarih datetime, AdSoyad nvarchar(100), Telefon nvarchar(20),
-    Aciklama nvarchar(500), KullaniciId int, OlusturmaTarihi datetime, Aktif bit)
+    Aciklama nvarchar(500), KullaniciId int, OlusturmaTarihi datetime, Aktif bit);
 CREATE TABLE frQRSiparis (Id int IDENTITY(1,1) PRIMARY KEY, MasaId int, UrunId int, Miktar int, Aciklama nvarchar(500), Tarih datetime,
-    Onaylandi bit DEFAULT 0, Vazgecildi bit DEFAULT 0)
-CREATE TABLE frFatura (Id int IDENTITY(1,1) PRIMARY KEY, SubeId int DEFAULT 1, Tip int, CariId int DEFAULT 0, Tarih datetime)
-CREATE TABLE frFaturaDetay (Id int IDENTITY(1,1) PRIMARY KEY, FaturaId int, UrunId int, Miktar decimal(18,3), Fiyat decimal(18,2))
-CREATE TABLE frUretim (Id int IDENTITY(1,1) PRIMARY KEY, SubeId int DEFAULT 1, UrunId int, Miktar decimal(18,3), Tarih datetime)
-CREATE TABLE frTepsi (Id int IDENTITY(1,1) PRIMARY KEY, SubeId int DEFAULT 1, UrunId int, Miktar decimal(18,3), Tarih datetime)
+    Onaylandi bit DEFAULT 0, Vazgecildi bit DEFAULT 0);
+CREATE TABLE frFatura (Id int IDENTITY(1,1) PRIMARY KEY, SubeId int DEFAULT 1, Tip int, CariId int DEFAULT 0, Tarih datetime);
+CREATE TABLE frFaturaDetay (Id int IDENTITY(1,1) PRIMARY KEY, FaturaId int, UrunId int, Miktar decimal(18,3), Fiyat decimal(18,2));
+CREATE TABLE frUretim (Id int IDENTITY(1,1) PRIMARY KEY, SubeId int DEFAULT 1, UrunId int, Miktar decimal(18,3), Tarih datetime);
+CREATE TABLE frTepsi (Id int IDENTITY(1,1) PRIMARY KEY, SubeId int DEFAULT 1, UrunId int, Miktar decimal(18,3), Tarih datetime);
 CREATE TABLE frKasaHareket (Id int IDENTITY(1,1) PRIMARY KEY, SubeId int DEFAULT 1, IsGiris bit DEFAULT 0, FisTipiId int, KaynakId int,
-    Tutar decimal(18,2), Aciklama nvarchar(500) DEFAULT '', Tarih datetime)
+    Tutar decimal(18,2), Aciklama nvarchar(500) DEFAULT '', Tarih datetime);
 CREATE TABLE frBankaHareket (Id int IDENTITY(1,1) PRIMARY KEY, SubeId int DEFAULT 1, Masraf bit DEFAULT 0, HedefId int,
-    Tutar decimal(18,2), Aciklama nvarchar(500) DEFAULT '', Tarih datetime)
+    Tutar decimal(18,2), Aciklama nvarchar(500) DEFAULT '', Tarih datetime);
 CREATE TABLE frCek (Id int IDENTITY(1,1) PRIMARY KEY, SubeId int DEFAULT 1, Numara nvarchar(50), TipId int, DurumId int DEFAULT 1,
-    CariId int DEFAULT 0, CiroCariId int DEFAULT 0, BankaId int DEFAULT 0, Tutar decimal(18,2), VadeTarih datetime, AlinanTarih datetime)
-CREATE TABLE frCekOdeme (Id int IDENTITY(1,1) PRIMARY KEY, CekId int, Tutar decimal(18,2), Tarih datetime)
-CREATE TABLE frSeriNo (Id int IDENTITY(1,1) PRIMARY KEY, UrunId int, SeriNo nvarchar(50), GirisTarihi datetime, CikisTarihi datetime NULL)
+    CariId int DEFAULT 0, CiroCariId int DEFAULT 0, BankaId int DEFAULT 0, Tutar decimal(18,2), VadeTarih datetime, AlinanTarih datetime);
+CREATE TABLE frCekOdeme (Id int IDENTITY(1,1) PRIMARY KEY, CekId int, Tutar decimal(18,2), Tarih datetime);
+CREATE TABLE frSeriNo (Id int IDENTITY(1,1) PRIMARY KEY, UrunId int, SeriNo nvarchar(50), GirisTarihi datetime, CikisTarihi datetime NULL);
 GO
 
 -- Keeps each customer's balance in ListCari current when receipt lines change: what was sold to
