@@ -37,9 +37,11 @@ static class Program
         }
     }
 
+    // Unpooled: each TDS session holds one PostgreSQL connection and frees it when it ends, so the many
+    // throw-away databases leave no idle connections behind to use up max_connections.
     public static NpgsqlConnection Connect(string db)
     {
-        var c = new NpgsqlConnection(new NpgsqlConnectionStringBuilder(PgCs) { Database = db }.ConnectionString);
+        var c = new NpgsqlConnection(new NpgsqlConnectionStringBuilder(PgCs) { Database = db, Pooling = false }.ConnectionString);
         c.Open();
         return c;
     }
