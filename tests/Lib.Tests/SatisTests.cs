@@ -280,5 +280,15 @@ insert into frFis (FisNo, CariId, UrunId, Miktar, SatisFiyat) values (1,1,1,2,5)
             con.Execute("update frFis set Miktar = 4 where Id = 1");
             Assert.Equal(17m, VT.ListCari(con, 2, 1, true)[0].Bakiye);
         }
+
+        [Fact]
+        public void HataliSorgu_BosSonucVeLogTablosu()
+        {
+            var con = Db("drop table frIlave;");
+            Assert.Empty(VT.FisIlaveleri(con, 1));
+            var log = con.QuerySingle<(string, string, string)>("select Sinif, Metod, Hata from frLog");
+            Assert.Equal(("VT", "FisIlaveleri"), (log.Item1, log.Item2));
+            Assert.Contains("frilave", log.Item3);
+        }
     }
 }
