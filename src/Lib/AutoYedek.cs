@@ -25,6 +25,11 @@ namespace Lib
                     return "";
                 }
                 string hata = Yedekle(yol, con);
+                if (hata != "Yedek Alındı")
+                {
+                    Log.YazTxt("Yedek Alınamadığı İçin Geri Dönüldü");
+                    return "";
+                }
                 string yol2 = Ziple(yol);
                 if (yol2 == "")
                 {
@@ -130,7 +135,7 @@ namespace Lib
                 // able to write there.
                 String sqlComm = "BACKUP DATABASE @vt TO DISK = @disk";
                 String disk = string.Format(@"{0}\\{1}_{2}.bak", yol, con.Database, DateTime.Now.ToString("yyyyMMddHHmmss"));
-                var res = con.Execute(sqlComm, new { vt = con.Database, disk = disk });
+                var res = con.Execute(sqlComm, new { vt = con.Database, disk = disk }, commandTimeout: 0);
                 Log.YazTxt("Dosyaya Yedek Alındı : " + con.Database);
                 return "Yedek Alındı";
             }

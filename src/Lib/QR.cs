@@ -86,28 +86,26 @@ namespace Lib
                                                     if (kresult > 0)
                                                         siparisEklenenSayisi++;
                                                 }
-                                                // Items are marked handled only if at least one row
-                                                // was saved and the table status then changed.
-                                                // Otherwise they stay at the service and arrive
-                                                // again on the next poll, together with any rows of
-                                                // the same table that were already saved.
+                                                // Items are marked handled once at least one row
+                                                // was saved, so saved rows never arrive again; the
+                                                // sound plays only when the table status changed.
+                                                // With no row saved they stay at the service and
+                                                // arrive again on the next poll.
                                                 if (siparisEklenenSayisi > 0)
                                                 {
                                                     // Status 3 shows the table has new QR orders.
                                                     bool duyKaydi = VT.Exec(con, string.Format("update frMasa set DurumId = 3 where Id = {0}", masaId.EpMasaId));
-                                                    if (duyKaydi)
-                                                    {
-                                                        // Every item of the table is marked handled,
-                                                        // including those whose insert failed.
-                                                        string hazirlananID = "";
-                                                        foreach (CekSepet satir in hazirlananList)
-                                                            hazirlananID += satir.Id + ",";
-                                                        if (hazirlananID.EndsWith(","))
-                                                            hazirlananID = hazirlananID.Substring(0, hazirlananID.Length - 1);
-                                                        var cekenler = RestCek.Veri(Ayar.QrAdres + "Bey/UpdateSepet?FirmaId=" + Ayar.MenuFirmaId + "&Id=" + hazirlananID);
+                                                    // Every item of the table is marked handled,
+                                                    // including those whose insert failed.
+                                                    string hazirlananID = "";
+                                                    foreach (CekSepet satir in hazirlananList)
+                                                        hazirlananID += satir.Id + ",";
+                                                    if (hazirlananID.EndsWith(","))
+                                                        hazirlananID = hazirlananID.Substring(0, hazirlananID.Length - 1);
+                                                    var cekenler = RestCek.Veri(Ayar.QrAdres + "Bey/UpdateSepet?FirmaId=" + Ayar.MenuFirmaId + "&Id=" + hazirlananID);
 
+                                                    if (duyKaydi)
                                                         SesCal(yol, "siparis");
-                                                    }
                                                 }
                                             }
                                         }
@@ -227,25 +225,27 @@ namespace Lib
         {
             try
             {
-                SoundPlayer s = new SoundPlayer();
-                string yolsound = yol + "\\" + ses + ".wav";
-                s.SoundLocation = yolsound;
-                if (Ayar.QrUyariSayisi == 1)
-                    s.Play();
-                else if (Ayar.QrUyariSayisi > 1)
+                using (SoundPlayer s = new SoundPlayer())
                 {
-                    // Play is asynchronous, so the sleep is what spaces the repeats; with no
-                    // interval, each Play restarts the sound almost at once. The sleep also
-                    // follows the last play, so 3 alerts 2 seconds apart hold the calling thread
-                    // for 6 seconds.
-                    for (int i = 0; i < Ayar.QrUyariSayisi; i++)
-                    {
+                    string yolsound = yol + "\\" + ses + ".wav";
+                    s.SoundLocation = yolsound;
+                    if (Ayar.QrUyariSayisi == 1)
                         s.Play();
-                        if (Ayar.QrUyariAralikSaniye > 0)
-                            Thread.Sleep(Ayar.QrUyariAralikSaniye * 1000);
+                    else if (Ayar.QrUyariSayisi > 1)
+                    {
+                        // Play is asynchronous, so the sleep is what spaces the repeats; with no
+                        // interval, each Play restarts the sound almost at once. The sleep also
+                        // follows the last play, so 3 alerts 2 seconds apart hold the calling thread
+                        // for 6 seconds.
+                        for (int i = 0; i < Ayar.QrUyariSayisi; i++)
+                        {
+                            s.Play();
+                            if (Ayar.QrUyariAralikSaniye > 0)
+                                Thread.Sleep(Ayar.QrUyariAralikSaniye * 1000);
+                        }
                     }
+                    return true;
                 }
-                return true;
             }
             catch (Exception e)
             {

@@ -24,18 +24,18 @@ namespace Lib
             try
             {
                 // Rounding pass run only for databases whose name starts with this prefix; any
-                // quantity whose fifth decimal place is set is cut back to three decimals before
-                // the receipt is read.
+                // quantity whose fourth or fifth decimal place is set is cut back to three decimals
+                // before the receipt is read.
                 if (con.Database.StartsWith("BELVIRIA"))
                 {
                     string yazi = String.Format("select * from frFis where FisNo = {0} and SubeId = {1}", fisNo, subeId);
                     List<frFis> liste1 = con.Query<frFis>(yazi).ToList();
                     foreach (var item in liste1)
                     {
-                        // "n5" shows five decimals; if the last three are not all zero the stored
+                        // "n5" shows five decimals; if the last two are not both zero the stored
                         // quantity has more than three decimals. Example: 1.23456 prints as
-                        // 1.23456 and is rewritten as 1.235, while 1.50000 is left alone.
-                        if (!item.Miktar.ToString("n5").EndsWith("000"))
+                        // 1.23456 and is rewritten as 1.235, while 1.50000 and 1.00500 are left alone.
+                        if (!item.Miktar.ToString("n5").EndsWith("00"))
                         {
                             string mik = item.Miktar.ToString("n3");
                             decimal m = Format.StringToDecimal(mik);
@@ -56,7 +56,7 @@ namespace Lib
                     List<frFis> liste2 = con.Query<frFis>(yazi).ToList();
                     foreach (var item in liste2)
                     {
-                        if (!item.Miktar.ToString("n5").EndsWith("000"))
+                        if (!item.Miktar.ToString("n5").EndsWith("00"))
                         {
                             string mik = item.Miktar.ToString("n3");
                             decimal m = Format.StringToDecimal(mik);
@@ -76,11 +76,17 @@ namespace Lib
                     TriggerKapat = Ayar.CariTriggerKullanma ? 1 : 0
                 };
                 // The stored procedure runs with the customer-list trigger disabled and re-enabled
-                // right after. If the procedure throws, control jumps to the catch block and the
-                // enable step never runs.
+                // right after, also when the procedure throws.
                 Exec(con, "ALTER TABLE frFis DISABLE TRIGGER trg_ListCari_frFis_Update");
-                List<frFis> liste = con.Query<frFis>("SP_SatisBilgi", prm, commandType: CommandType.StoredProcedure, commandTimeout: int.MaxValue).ToList();
-                Exec(con, "ALTER TABLE frFis ENABLE TRIGGER trg_ListCari_frFis_Update");
+                List<frFis> liste;
+                try
+                {
+                    liste = con.Query<frFis>("SP_SatisBilgi", prm, commandType: CommandType.StoredProcedure, commandTimeout: int.MaxValue).ToList();
+                }
+                finally
+                {
+                    Exec(con, "ALTER TABLE frFis ENABLE TRIGGER trg_ListCari_frFis_Update");
+                }
                 // The customer list row for this customer is refreshed here because the trigger
                 // that would normally keep it current was off during the procedure.
                 CariListYenileTek(con, cariId);
@@ -120,11 +126,11 @@ namespace Lib
                                         if (ilave.Eksi == true)
                                         {
                                             // A "minus" extra is skipped entirely when its total
-                                            // would exceed the unit sale price, so a removal never
+                                            // would exceed the line total, so a removal never
                                             // takes the line below zero through one extra.
-                                            // Example: sale price 10, extra 4, quantity 3 gives
+                                            // Example: line total 10, extra 4, quantity 3 gives
                                             // 12, so the extra is not deducted and not shown.
-                                            if (item.SatisFiyat < ilave.Fiyat * item.Miktar)
+                                            if (item.Tutar < ilave.Fiyat * item.Miktar)
                                             {
                                                 continue;
                                             }

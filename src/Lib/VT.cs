@@ -211,7 +211,7 @@ namespace Lib
                                                 select sum(B.Miktar) as Miktar, B.OzelFiyat1, B.Kategori, 0 as Tutar, B.UrunId from (
                                                 select
                                                 Y.KullanilanUrunId as UrunId,
-                                                (Y.OrjMiktar * Y.Uretilen) / Y.KullanilanMiktar as Miktar,
+                                                (Y.OrjMiktar * Y.Uretilen) / nullif(Y.KullanilanMiktar, 0) as Miktar,
                                                 Y.OzelFiyat1,
                                                 Y.Kategori
                                                 from (
@@ -257,9 +257,9 @@ namespace Lib
 		                                                ) as B
 		                                                group by B.OzelFiyat1, B.Kategori, B.UrunId ) as G ", bas.ToString("yyyy-MM-dd HH:mm:ss"), bit.ToString("yyyy-MM-dd HH:mm:ss"), subeId, bas.ToString("yyyy-MM-dd HH:mm:ss"), bit.ToString("yyyy-MM-dd HH:mm:ss"), subeId, bas.ToString("yyyy-MM-dd HH:mm:ss"), bit.ToString("yyyy-MM-dd HH:mm:ss"), subeId, subeId, bas.ToString("yyyy-MM-dd HH:mm:ss"), bit.ToString("yyyy-MM-dd HH:mm:ss"), subeId, bas.ToString("yyyy-MM-dd HH:mm:ss"), bit.ToString("yyyy-MM-dd HH:mm:ss"));
 
-                        // Rows whose Uretilen total is 0 are filtered out in SQL, so the division
-                        // in the inner query never sees a zero Uretilen. KullanilanMiktar comes
-                        // straight from the recipe line.
+                        // Rows whose Uretilen total is 0 are filtered out in SQL. KullanilanMiktar
+                        // comes straight from the recipe line; a zero there gives a null share
+                        // instead of a division by zero.
                         var kategU = con.Query<KategorizeOranlar>(qUretim, (object)null, null, true).ToList();
 
                         uretimKateg.AddRange(kategU);
@@ -388,12 +388,12 @@ namespace Lib
             try
             {
                 // The start uses only the date, which means midnight, and the end is pushed to the
-                // end of its day, so both boundary days are included in full. UNION, not UNION
-                // ALL, collapses cash rows that are identical in date, amount, text and type.
+                // end of its day, so both boundary days are included in full. UNION ALL keeps
+                // payments that are identical in date, amount, text and type.
                 var qr = string.Format(@"
                         select Tarih, Tutar, Aciklama, 'Nakit' as Tip from frKasaHareket where IsGiris = 0 and SubeId = {0} and FisTipiId = 1 and KaynakId = {1}
                         and Tarih between '{2}' and '{3}'
-                        union
+                        union all
                         select Tarih, Tutar, Aciklama, 'Banka' as Tip from frBankaHareket where Masraf = 1 and SubeId = {4} and HedefId = {5} 
                         and Tarih between '{6}' and '{7}'", subeId, Id, bas.ToString("yyyy-MM-dd"), Tarih.GunSonu(bit).ToString("yyyy-MM-dd HH:mm:ss"), subeId, Id, bas.ToString("yyyy-MM-dd"), Tarih.GunSonu(bit).ToString("yyyy-MM-dd HH:mm:ss"));
 
@@ -449,7 +449,7 @@ namespace Lib
                 // Filters on TipId = 2 and DurumId = 4. In ListCek's CASE expression, DurumId 4
                 // falls into 'Tahsil'. The query takes no branch filter, so payments from every
                 // branch are read.
-                string query = string.Format(@"SELECT * FROM frCekOdeme co
+                string query = string.Format(@"SELECT co.*, c.Numara, c.BankaId FROM frCekOdeme co
                                 inner join frCek c on c.Id = co.CekId
                                 where co.Tarih between '{0}' and '{1}'
                                 and c.TipId = 2 and c.DurumId = 4", Tarih.GunBasi(bas).ToString("yyyy-MM-dd HH:mm:ss"), Tarih.GunSonu(bit).ToString("yyyy-MM-dd HH:mm:ss"));
@@ -554,10 +554,9 @@ namespace Lib
 
                 foreach (var item in list)
                 {
-                    // Days left to maturity from today. Only a whole-day count parses as an int. A
-                    // fractional TotalDays, which happens when VadeTarih has a time part, fails to
-                    // parse and leaves diff at 0.
-                    TimeSpan ts = item.VadeTarih - DateTime.Today;
+                    // Days left to maturity from today, counted on the due date's day, so a time
+                    // part of VadeTarih does not make TotalDays fractional.
+                    TimeSpan ts = item.VadeTarih.Date - DateTime.Today;
                     int diff = 0;
                     int.TryParse(ts.TotalDays.ToString(), out diff);
                     item.KalanGun = diff;

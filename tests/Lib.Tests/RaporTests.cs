@@ -34,14 +34,12 @@ insert into frTepsi (UrunId, Miktar, Tarih) values (1,5,'2024-03-06 08:00:00')";
         static string Gun(int g) => DateTime.Today.AddDays(g).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) + " 00:00:00";
 
         // Parties 1 Ali, 2 Banka A, 3 Veli, 4 Banka B; cheques 10 (given, cashed, 10 days left), 9 (portfolio,
-        // overdue), 11 (endorsed to Ali), 12 (another branch, given, cashed); payments of 10, 12, 9 and one in April.
-        // The in-period payments equal their cheques' amounts: CekOdemelerForKasa's "SELECT *" over both tables
-        // fills Tutar (and Id) from frCek, so a part payment would show the cheque's amount.
+        // overdue), 11 (endorsed to Ali), 12 (another branch, given, cashed); payments of 10 (a part), 12, 9 and one in April.
         static string Cekler() => @"insert into frCari (Ad) values ('Ali'),('Banka A'),('Veli'),('Banka B');
 insert into frCek (SubeId, Numara, TipId, DurumId, CariId, CiroCariId, BankaId, Tutar, VadeTarih, AlinanTarih) values
  (1,'10',2,4,1,0,2,500,'" + Gun(10) + "','2024-01-05 00:00:00'),(1,'9',1,1,1,0,4,300,'" + Gun(-5) + @"','2024-01-06 00:00:00'),
  (1,'11',1,2,3,1,2,200,'" + Gun(3) + "','2024-01-07 00:00:00'),(2,'12',2,4,1,0,4,700,'" + Gun(1) + @"','2024-01-08 00:00:00');
-insert into frCekOdeme (CekId, Tutar, Tarih) values (1,500,'2024-03-15 10:00:00'),(4,700,'2024-03-31 22:00:00'),(2,300,'2024-03-15 10:00:00'),(1,9,'2024-04-01 10:00:00')";
+insert into frCekOdeme (CekId, Tutar, Tarih) values (1,200,'2024-03-15 10:00:00'),(4,700,'2024-03-31 22:00:00'),(2,300,'2024-03-15 10:00:00'),(1,9,'2024-04-01 10:00:00')";
 
         static string S(KategorizeOranlar k) => FormattableString.Invariant($"{k.Kategori}:{k.Tutar:0.##}:{k.Miktar:0.##}:{k.TutarOran:0.##}:{k.MiktarOran:0.##}");
 
@@ -59,9 +57,12 @@ insert into frCekOdeme (CekId, Tutar, Tarih) values (1,500,'2024-03-15 10:00:00'
         public void Baslat_YedegiZipeKoyarKlasoruSiler()
         {
             var con = TestDb.Yeni("insert into frKategori (Kategori) values ('x')");
-            string zip = AutoYedek.Baslat(con);
+            string zip = "";
             try
             {
+                // A backup that fails gives no zip.
+                Assert.Equal("", AutoYedek.Baslat(new SqlConnection(Baglanti.Olustur("127.0.0.1,1", con.Database, "sa", "sa").ConnectionString + ";Connect Timeout=2")));
+                zip = AutoYedek.Baslat(con);
                 Assert.Matches(@"^C:\\EPYedek\\\d{14}\.zip$", zip);
                 Assert.False(Directory.Exists(zip.Substring(0, zip.Length - 4)));
                 using (var z = ZipFile.OpenRead(zip))
@@ -143,10 +144,10 @@ insert into frCekOdeme (CekId, Tutar, Tarih) values (1,500,'2024-03-15 10:00:00'
         public void ListMasrafEkstre_NakitVeBanka_AralikTamGunler()
         {
             var con = TestDb.Yeni(@"insert into frKasaHareket (IsGiris, FisTipiId, KaynakId, Tutar, Aciklama, Tarih) values
- (0,1,7,100,'Kira','2024-03-31 23:30:00'),(1,1,7,1,'Giris','2024-03-10 10:00:00'),(0,1,8,2,'Baska','2024-03-10 10:00:00'),(0,1,7,3,'Nisan','2024-04-01 00:00:00');
+ (0,1,7,100,'Kira','2024-03-31 23:30:00'),(0,1,7,100,'Kira','2024-03-31 23:30:00'),(1,1,7,1,'Giris','2024-03-10 10:00:00'),(0,1,8,2,'Baska','2024-03-10 10:00:00'),(0,1,7,3,'Nisan','2024-04-01 00:00:00');
 insert into frBankaHareket (Masraf, HedefId, Tutar, Aciklama, Tarih) values (1,7,50,'Elektrik','2024-03-01 08:00:00'),(0,7,4,'Degil','2024-03-10 10:00:00')");
             var l = VT.ListMasrafEkstre(con, new DateTime(2024, 3, 1, 12, 0, 0), new DateTime(2024, 3, 31), 7, 1);
-            Assert.Equal(new[] { "Banka 50 Elektrik", "Nakit 100 Kira" }, l.Select(m => FormattableString.Invariant($"{m.Tip} {m.Tutar:0.##} {m.Aciklama}")));
+            Assert.Equal(new[] { "Banka 50 Elektrik", "Nakit 100 Kira", "Nakit 100 Kira" }, l.Select(m => FormattableString.Invariant($"{m.Tip} {m.Tutar:0.##} {m.Aciklama}")));
         }
 
         [Fact]
@@ -169,8 +170,8 @@ insert into frSeriNo (UrunId, SeriNo, GirisTarihi, CikisTarihi) values (1,'A','2
             Modul.CekSenet = true;
             Ayar.Subem = new frCari { MasterSube = true };
             var l = VT.CekOdemelerForKasa(TestDb.Yeni(Cekler()), new DateTime(2024, 3, 1, 9, 0, 0), new DateTime(2024, 3, 31));
-            Assert.Equal(new[] { "10 numaralı çek ödemesi|Banka A|500|15|99|Gider", "12 numaralı çek ödemesi|Banka B|700|31|99|Gider" },
-                l.OrderBy(k => k.Aciklama).Select(k => FormattableString.Invariant($"{k.Aciklama}|{k.Cari}|{k.Tutar:0.##}|{k.Tarih:dd}|{k.FisTipiId}|{k.GelirGider}")));
+            Assert.Equal(new[] { "10 numaralı çek ödemesi|Banka A|200|15|99|Gider|1", "12 numaralı çek ödemesi|Banka B|700|31|99|Gider|2" },
+                l.OrderBy(k => k.Aciklama).Select(k => FormattableString.Invariant($"{k.Aciklama}|{k.Cari}|{k.Tutar:0.##}|{k.Tarih:dd}|{k.FisTipiId}|{k.GelirGider}|{k.Id}")));
             Assert.All(l, k => Assert.False(k.IsGiris));
         }
 
@@ -178,7 +179,7 @@ insert into frSeriNo (UrunId, SeriNo, GirisTarihi, CikisTarihi) values (1,'A','2
         public void ListCek_AdlarDurumOdenenVeKalanGun()
         {
             var l = VT.ListCek(TestDb.Yeni(Cekler()), 0, 0, 0, 0, 1);
-            Assert.Equal(new[] { "10|Ali|Banka A||Tahsil|509|10", "11|Veli|Banka A|Ali|Ciro|0|3", "9|Ali|Banka B||Portföy|300|0" },
+            Assert.Equal(new[] { "10|Ali|Banka A||Tahsil|209|10", "11|Veli|Banka A|Ali|Ciro|0|3", "9|Ali|Banka B||Portföy|300|0" },
                 l.Select(c => FormattableString.Invariant($"{c.Numara}|{c.CariAdi}|{c.Banka}|{c.CiroEdilen}|{c.Durum}|{c.Odenen:0.##}|{c.KalanGun}")));
         }
 

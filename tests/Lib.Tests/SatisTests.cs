@@ -231,13 +231,13 @@ insert into frFisIlave (FisId, UrunId, IlaveId) values (1,1,1),(1,1,2),(2,1,2);"
         [Fact]
         public void SatisBilgi_IlavelerArtiEksiUcretsizIkramVeTepsiKoli()
         {
-            var con = Db(@"insert into frIlave (UrunId, IlaveAdi, Fiyat, Arti, Eksi) values (1,'Peynir',5,1,0),(1,'Sekersiz',1,0,1),(1,'Buzsuz',2,0,1),(1,'Limon',0,0,0),(2,'Sirop',4,1,0);
+            var con = Db(@"insert into frIlave (UrunId, IlaveAdi, Fiyat, Arti, Eksi) values (1,'Peynir',5,1,0),(1,'Sekersiz',1,0,1),(1,'Buzsuz',2,0,1),(1,'Limon',0,0,0),(2,'Sirop',4,1,0),(1,'Sutsuz',8,0,1);
 insert into frFis (FisNo, UrunId, Miktar, SatisFiyat, Ikram) values (1,1,3,5,0),(1,1,1,5,1);
-insert into frFisIlave (FisId, UrunId, IlaveId) values (1,1,1),(1,1,2),(1,1,3),(1,1,4),(1,2,5),(2,1,1);
+insert into frFisIlave (FisId, UrunId, IlaveId) values (1,1,1),(1,1,2),(1,1,3),(1,1,4),(1,2,5),(2,1,1),(1,1,6);
 insert into frOdeme (FisNo, Tutar) values (1,4);");
             var r = Tr(() => VT.SatisBilgi(con, 1, 0, 1, false));
-            Assert.Equal(new[] { "Kola.Peynir(15 TL).Sekersiz(-3 TL).Limon", "Kola" }, r.Select(u => u.UrunAdi));
-            Assert.Equal(new[] { 27m, 0m }, r.Select(u => u.Tutar));
+            Assert.Equal(new[] { "Kola.Peynir(15 TL).Sekersiz(-3 TL).Buzsuz(-6 TL).Limon", "Kola" }, r.Select(u => u.UrunAdi));
+            Assert.Equal(new[] { 21m, 0m }, r.Select(u => u.Tutar));
             Ayar.TepsiKoli = true; Ayar.SatistaUretimEkrani = true;
             r = Tr(() => VT.SatisBilgi(con, 1, 0, 1, false));
             Assert.Equal((15m, "Kola", "3", 0m), (r[0].Tutar, r[0].UrunAdi, r[0].MiktarStr, r[0].Odenen));
