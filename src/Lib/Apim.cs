@@ -46,15 +46,15 @@ namespace Lib
                 // RestSharp reports network failures through ErrorMessage instead of throwing.
                 if (response.ErrorMessage!=null)
                 {
-                    Log.YazTxt("Apim Raporgonder response.ErrorMessage : " + response.ErrorMessage.ToString());
+                    Log.YazTxt("Apim Raporgonder response.ErrorMessage : " + response.ErrorMessage);
                     return "Error : " +response.ErrorMessage;
                 }
                 return response.Content;
             }
             catch (Exception exc)
             {
-                Log.YazTxt("Apim Raporgonder exc : " + exc.Message.ToString());
-                return "Error : " + exc.Message.ToString();
+                Log.YazTxt("Apim Raporgonder exc : " + exc.Message);
+                return "Error : " + exc.Message;
             }
         }
         /// <summary>
@@ -137,7 +137,7 @@ namespace Lib
             }
             catch (Exception exc)
             {
-                Log.YazTxt("Apim FirmaEkle exc : " + exc.Message.ToString());
+                Log.YazTxt("Apim FirmaEkle exc : " + exc.Message);
                 return null;
             }
         }

@@ -50,7 +50,7 @@ namespace Lib
             }
             catch (Exception exc)
             {
-                Log.YazTxt("AutoGuncelle firma exc : " + exc.Message.ToString());
+                Log.YazTxt("AutoGuncelle firma exc : " + exc.Message);
                 return null;
             }
         }

@@ -24,14 +24,14 @@ namespace Lib
                     Log.YazTxt("Yedek Yeri Boş Olduğu İçin Geri Dönüldü");
                     return "";
                 }
-                string hata = Yedekle(yol, con);
-                if (hata != "Yedek Alındı")
+                string sonuc = Yedekle(yol, con);
+                if (sonuc != "Yedek Alındı")
                 {
                     Log.YazTxt("Yedek Alınamadığı İçin Geri Dönüldü");
                     return "";
                 }
-                string yol2 = Ziple(yol);
-                if (yol2 == "")
+                string zipYolu = Ziple(yol);
+                if (zipYolu == "")
                 {
                     Log.YazTxt("Ziplenen Yol Boş Olduğu İçin Geri Dönüldü");
                     return "";
@@ -39,7 +39,7 @@ namespace Lib
                 // Runs only after zipping succeeded, so a failed zip leaves the unzipped folder in
                 // place.
                 EskiSil(yol);
-                return yol2;
+                return zipYolu;
             }
             catch (Exception exc)
             {
@@ -58,7 +58,7 @@ namespace Lib
                 }
                 else
                 {
-                    Directory.CreateDirectory(@"C:\EPYedek");
+                    Directory.CreateDirectory(yol);
                 }
                 return yol;
             }
@@ -76,12 +76,12 @@ namespace Lib
 
                 // The name is 14 digits, from year down to second. Two runs in the same second
                 // reuse one folder, and the second zip then fails because the .zip already exists.
-                String myna = DateTime.Now.ToString("yyyyMMddHHmmss");
+                String klasorAdi = DateTime.Now.ToString("yyyyMMddHHmmss");
                 // CreateDirectory also creates C:\EPYedek if it is missing, and does nothing if
                 // the folder already exists.
-                Directory.CreateDirectory(@"C:\EPYedek\" + myna);
-                Log.YazTxt("Klasör Oluşturuldu. Klasör Adı : " + myna);
-                return "C:\\EPYedek\\" + myna;
+                Directory.CreateDirectory(@"C:\EPYedek\" + klasorAdi);
+                Log.YazTxt("Klasör Oluşturuldu. Klasör Adı : " + klasorAdi);
+                return "C:\\EPYedek\\" + klasorAdi;
             }
             catch (Exception exc)
             {
@@ -135,7 +135,7 @@ namespace Lib
                 // able to write there.
                 String sqlComm = "BACKUP DATABASE @vt TO DISK = @disk";
                 String disk = string.Format(@"{0}\\{1}_{2}.bak", yol, con.Database, DateTime.Now.ToString("yyyyMMddHHmmss"));
-                var res = con.Execute(sqlComm, new { vt = con.Database, disk = disk }, commandTimeout: 0);
+                con.Execute(sqlComm, new { vt = con.Database, disk = disk }, commandTimeout: 0);
                 Log.YazTxt("Dosyaya Yedek Alındı : " + con.Database);
                 return "Yedek Alındı";
             }
@@ -145,13 +145,13 @@ namespace Lib
                 // hence the hint to pick another location.
                 if (exc.Message.Contains("Cannot open backup device"))
                 {
-                    Log.YazTxt("Hata : " + exc.Message.ToString());
+                    Log.YazTxt("Hata : " + exc.Message);
                     return "Lütfen farklı bir lokasyon seçip tekrar deneyiniz!";
                 }
                 else
                 {
-                    Log.YazTxt("Hata : " + exc.Message.ToString());
-                    return "Bir hata oluştu : " + exc.Message.ToString();
+                    Log.YazTxt("Hata : " + exc.Message);
+                    return "Bir hata oluştu : " + exc.Message;
                 }
             }
         }

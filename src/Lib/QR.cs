@@ -123,7 +123,7 @@ namespace Lib
             {
                 // Work already done for earlier tables stays done; later tables are picked up
                 // again on the next poll.
-                Log.YazTxt("QrSiparisSor : " + e.Message.ToString()); 
+                Log.YazTxt("QrSiparisSor : " + e.Message); 
                 return false;
             }
         }
@@ -212,7 +212,7 @@ namespace Lib
             }
             catch (Exception e)
             {
-                Log.YazTxt("QrSor : " + e.Message.ToString());
+                Log.YazTxt("QrSor : " + e.Message);
                 return false;
             }
         }
@@ -251,8 +251,8 @@ namespace Lib
             {
                 // A missing or unreadable sound file ends up here, and the poll goes on without
                 // sound.
-                Log.YazTxt("Qr SesCal : " + e.Message.ToString());
-                Log.YazTxt(e.Message.ToString());
+                Log.YazTxt("Qr SesCal : " + e.Message);
+                Log.YazTxt(e.Message);
                 return false;
             }
         }
