@@ -39,12 +39,12 @@ namespace Lib
                             {
                                 if (masa != null)
                                 {
-                                    if (masa.ToList().Count() > 0)
+                                    if (masa.Count() > 0)
                                     {
-                                        var masaId = masa.FirstOrDefault();
-                                        if (masaId != null)
+                                        var ilkSatir = masa.FirstOrDefault();
+                                        if (ilkSatir != null)
                                         {
-                                            frMasa fisMasa = Bilgi.Masa(con, masaId.EpMasaId);
+                                            frMasa fisMasa = Bilgi.Masa(con, ilkSatir.EpMasaId);
                                             // The table is not in the local database, so its items
                                             // are only marked handled at the service. This keeps
                                             // them from coming back on every poll, and they are
@@ -60,7 +60,7 @@ namespace Lib
                                                     hazirlananID += satir.Id + ",";
                                                 if (hazirlananID.EndsWith(","))
                                                     hazirlananID = hazirlananID.Substring(0, hazirlananID.Length - 1);
-                                                var cekenler = RestCek.Veri(Ayar.QrAdres + "Bey/UpdateSepet?FirmaId=" + Ayar.MenuFirmaId + "&Id=" + hazirlananID);
+                                                RestCek.Veri(Ayar.QrAdres + "Bey/UpdateSepet?FirmaId=" + Ayar.MenuFirmaId + "&Id=" + hazirlananID);
                                             }
                                             else if (fisMasa != null) // masa kayıtlı ise
                                             {
@@ -94,7 +94,7 @@ namespace Lib
                                                 if (siparisEklenenSayisi > 0)
                                                 {
                                                     // Status 3 shows the table has new QR orders.
-                                                    bool duyKaydi = VT.Exec(con, string.Format("update frMasa set DurumId = 3 where Id = {0}", masaId.EpMasaId));
+                                                    bool duyKaydi = VT.Exec(con, string.Format("update frMasa set DurumId = 3 where Id = {0}", ilkSatir.EpMasaId));
                                                     // Every item of the table is marked handled,
                                                     // including those whose insert failed.
                                                     string hazirlananID = "";
@@ -102,7 +102,7 @@ namespace Lib
                                                         hazirlananID += satir.Id + ",";
                                                     if (hazirlananID.EndsWith(","))
                                                         hazirlananID = hazirlananID.Substring(0, hazirlananID.Length - 1);
-                                                    var cekenler = RestCek.Veri(Ayar.QrAdres + "Bey/UpdateSepet?FirmaId=" + Ayar.MenuFirmaId + "&Id=" + hazirlananID);
+                                                    RestCek.Veri(Ayar.QrAdres + "Bey/UpdateSepet?FirmaId=" + Ayar.MenuFirmaId + "&Id=" + hazirlananID);
 
                                                     if (duyKaydi)
                                                         SesCal(yol, "siparis");
@@ -182,14 +182,14 @@ namespace Lib
                                         if (duyKaydi)
                                         {
                                             int hazirlananID = satir.Id;
-                                            var cekenler = RestCek.Veri(Ayar.QrAdres + "Bey/UpdateIste?FirmaId=" + Ayar.MenuFirmaId + "&Id=" + hazirlananID);
+                                            RestCek.Veri(Ayar.QrAdres + "Bey/UpdateIste?FirmaId=" + Ayar.MenuFirmaId + "&Id=" + hazirlananID);
                                             SesCal(yol, "hesap");
                                         }
                                     }
                                     else
                                     {
                                         int hazirlananID = satir.Id;
-                                        var cekenler = RestCek.Veri(Ayar.QrAdres + "Bey/UpdateIste?FirmaId=" + Ayar.MenuFirmaId + "&Id=" + hazirlananID);
+                                        RestCek.Veri(Ayar.QrAdres + "Bey/UpdateIste?FirmaId=" + Ayar.MenuFirmaId + "&Id=" + hazirlananID);
                                     }
 
                                 }
@@ -200,7 +200,7 @@ namespace Lib
                                     // succeeded.
                                     bool duyKaydi = VT.Exec(con, string.Format("update frMasa set DurumId = 1 where Id = {0}", satir.EpMasaId));
                                     int hazirlananID = satir.Id;
-                                    var cekenler = RestCek.Veri(Ayar.QrAdres + "Bey/UpdateIste?FirmaId=" + Ayar.MenuFirmaId + "&Id=" + hazirlananID);
+                                    RestCek.Veri(Ayar.QrAdres + "Bey/UpdateIste?FirmaId=" + Ayar.MenuFirmaId + "&Id=" + hazirlananID);
                                     if (duyKaydi)
                                         SesCal(yol, "garson");
                                 }
