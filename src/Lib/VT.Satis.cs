@@ -251,10 +251,10 @@ namespace Lib
                 // Type 2 is retail and type 4 is web, as the trailing notes say.
                 List<frCari> cariler = ListCari(con, 2, 1, false); //Perakende
                 cariler.AddRange(ListCari(con, 4, 1, false)); //Web
-                var cferyat = CariFiyatlari(con, urn.Id, 0, false, false);
+                var cariFiyatlar = CariFiyatlari(con, urn.Id, 0, false, false);
                 foreach (var item in cariler)
                 {
-                    var mevcut = cferyat.Where(u => u.CariId == item.Id).FirstOrDefault();
+                    var mevcut = cariFiyatlar.Where(u => u.CariId == item.Id).FirstOrDefault();
                     if (mevcut == null)
                     {
                         frCariFiyat prm = new frCariFiyat();
@@ -264,12 +264,10 @@ namespace Lib
                         prm.Ad = item.Ad;
                         prm.Unvan = item.Unvan;
                         prm.KdvDahil = true;
-                        frCariFiyat cf = prm;
                         // The new row's id from the insert is copied back so the returned entry
                         // matches the stored row.
-                        int cfId = DB.EkleCariFiyat(con, cf);
-                        cf.Id = cfId;
-                        liste.Add(cf);
+                        prm.Id = DB.EkleCariFiyat(con, prm);
+                        liste.Add(prm);
                     }
                     else
                     {
@@ -602,12 +600,12 @@ namespace Lib
                     List<frOdeme> odemeler = OdenenBilgi(con, fisNo, subeId);
                     List<frFis> liste = SatisBilgi(con, fisNo, cariId, subeId, false);
                     if (odemeler != null)
-                        odenen = Convert.ToDecimal(odemeler.Sum(u => u.Tutar));
+                        odenen = odemeler.Sum(u => u.Tutar);
                     if (liste != null)
                     {
                         decimal toplam = liste.Sum(u => u.Tutar);
                         // Example: total 100, paid 60; an amount of 40 passes and 41 fails.
-                        if (mik <= liste.Sum(u => u.Tutar) - odenen)
+                        if (mik <= toplam - odenen)
                         {
                             return true;
                         }
@@ -710,8 +708,7 @@ namespace Lib
                     GelenMiktar = gelenMiktar,
                     SubeId = Ayar.SubeId
                 };
-                bool mik = ExecProc(con, "SP_FisMiktar", prm);
-                return mik;
+                return ExecProc(con, "SP_FisMiktar", prm);
             }
             catch (Exception hata)
             {

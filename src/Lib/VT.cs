@@ -297,18 +297,18 @@ namespace Lib
                         tp.Tutar += item.Tutar;
                     }
                 }
-                // tMiktar is the total amount, not a quantity. Each share is a percentage of it.
-                // For example, a category with Tutar 250 out of a total of 1000 gets TutarOran 25.
-                decimal tMiktar = tempList.Sum(u => u.Tutar);
+                // Each share is a percentage of the total amount. For example, a category with
+                // Tutar 250 out of a total of 1000 gets TutarOran 25.
+                decimal toplamTutar = tempList.Sum(u => u.Tutar);
                 decimal adet = tempList.Sum(u => u.Miktar);
 
                 // When the total is zero or negative, no division happens and every TutarOran
                 // keeps its default value.
-                if (tMiktar > 0)
+                if (toplamTutar > 0)
                 {
                     foreach (var item in tempList)
                     {
-                        decimal oran = item.Tutar / tMiktar;
+                        decimal oran = item.Tutar / toplamTutar;
                         oran = oran * 100;
                         item.TutarOran = oran;
                     }
@@ -463,28 +463,28 @@ namespace Lib
                     var cari = CariBilgi(con, item.BankaId);
                     if (cari != null)
                     {
-                        var kssa = new KasaModel();
-                        kssa.Aciklama = item.Numara + " numaralı çek ödemesi";
+                        var kasa = new KasaModel();
+                        kasa.Aciklama = item.Numara + " numaralı çek ödemesi";
                         // FisTipiId 99 and the cari types 5 and 90 are fixed markers for these
                         // synthetic rows. KasaHareketId 0 means the row has no stored cash
                         // movement behind it.
-                        kssa.FisTipiId = 99;
-                        kssa.IsGiris = false;
-                        kssa.OdemeTipiId = 0;
-                        kssa.KasaHareketId = 0;
-                        kssa.Tutar = item.Tutar;
-                        kssa.KaynakId = item.BankaId;
-                        kssa.Hedef = item.Numara + " ÇEK";
-                        kssa.Cari = cari.Ad;
-                        kssa.Tarih = item.Tarih;
-                        kssa.GelirGider = "Gider";
-                        kssa.SafDeger = item.Tutar;
-                        kssa.Tip = "Çek";
-                        kssa.Id = item.Id;
-                        kssa.KaynakCariTip = 5;
-                        kssa.HedefCariTip = 90;
-                        kssa.IslemTuru = "Çıktı";
-                        pList.Add(kssa);
+                        kasa.FisTipiId = 99;
+                        kasa.IsGiris = false;
+                        kasa.OdemeTipiId = 0;
+                        kasa.KasaHareketId = 0;
+                        kasa.Tutar = item.Tutar;
+                        kasa.KaynakId = item.BankaId;
+                        kasa.Hedef = item.Numara + " ÇEK";
+                        kasa.Cari = cari.Ad;
+                        kasa.Tarih = item.Tarih;
+                        kasa.GelirGider = "Gider";
+                        kasa.SafDeger = item.Tutar;
+                        kasa.Tip = "Çek";
+                        kasa.Id = item.Id;
+                        kasa.KaynakCariTip = 5;
+                        kasa.HedefCariTip = 90;
+                        kasa.IslemTuru = "Çıktı";
+                        pList.Add(kasa);
                     }
                 }
 
