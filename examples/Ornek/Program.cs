@@ -6,7 +6,7 @@ using System.IO;
 namespace Ornek
 {
     /// <summary>
-    /// Calls a few of the library's jobs against the stand-ins that stubs/start runs, and prints
+    /// Calls a few of the library's methods against the stand-ins that stubs/start runs, and prints
     /// what they return. Arguments: database, customer keyword, receipt number, and optionally a
     /// SQL file whose rows are put in first.
     /// </summary>

@@ -11,7 +11,7 @@ using Xunit;
 namespace Lib.Tests
 {
     /// <summary>
-    /// The report, cheque, backup and language jobs on databases of the SQL Server stand-in.
+    /// The report, cheque, backup and language calls on databases of the SQL Server stand-in.
     /// </summary>
     public class RaporTests
     {

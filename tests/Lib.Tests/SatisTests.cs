@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Lib.Tests
 {
-    // The receipt and sales jobs (PLAN.md jobs 15 to 30).
+    // The receipt and sales-screen calls of VT.
     public class SatisTests
     {
         // Printers 1 Mutfak, 2 Bar, 3 Salon; table 1 prints on Salon; products 1 Kola (5, printer Mutfak, weighed), 2 Su (10).

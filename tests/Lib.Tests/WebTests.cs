@@ -8,7 +8,7 @@ using Xunit;
 namespace Lib.Tests
 {
     /// <summary>
-    /// The jobs that call the vendor service and the QR-menu service, with both addresses pointed
+    /// The calls to the vendor service and the QR-menu service, with both addresses pointed
     /// at the web stand-in that stubs/start runs on 127.0.0.1:5080.
     /// </summary>
     public class WebTests
